@@ -105,7 +105,7 @@ namespace LaserControls
             var spline = new NurbsSpline();
             // Spline fitting uses degree 3; any other method uses degree 1, giving straight
             // segments between points.
-            var degree = SampleData.FitMethod == SampleData.FitMethodEnum.Spline ? 3 : 1;
+            var degree = SampleData.FitMethod == FitMethod.Spline ? 3 : 1;
             spline.Initialize(datas, datas.Count, degree);
 
             var at = 0d;

@@ -1,6 +1,7 @@
 #region using
 
 using System;
+using System.Collections.Generic;
 using NLua;
 
 #endregion
@@ -39,7 +40,7 @@ namespace LaserControls
             object isUsed = null;
 
             // Keys are compared by their string form, and other keys are ignored.
-            foreach (var pair in table)
+            foreach (KeyValuePair<object, object> pair in table)
             {
                 if (pair.Key.ToString() == "Index")
                     index = pair.Value;

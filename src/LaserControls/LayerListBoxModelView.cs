@@ -144,6 +144,7 @@ namespace LaserControls
                 return;
             }
             Lua lua = new Lua();
+            lua.State.Encoding = System.Text.Encoding.UTF8;
             lua.DoString(source, "chunk");
             var layerParamList = (LuaTable)lua.GetTable("Params.LayerParams");
             var singleLayerParams = layerParamList["SingleParams"];

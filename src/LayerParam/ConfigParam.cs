@@ -12,6 +12,15 @@ using System.IO;
 namespace LayerParam
 {
     /// <summary>
+    /// The source a ConfigParam property is read from.
+    /// </summary>
+    internal enum ParamTypes
+    {
+        Run,
+        Config
+    }
+
+    /// <summary>
     /// Picks the source that fills a property. Run properties come from the Params table of the
     /// input script. Config properties come from the table returned by LayerTechicIniFilePath.
     /// </summary>
@@ -357,6 +366,7 @@ namespace LayerParam
                 }
                 using (Lua lua = new Lua())
                 {
+                    lua.State.Encoding = System.Text.Encoding.UTF8;
                     // Backslashes become '/' because a backslash inside a Lua string literal
                     // starts an escape.
                     string retPath = string.Format("ret=dofile(\"{0}\")", LayerParamIniFilePath.Replace('\\', '/'));
@@ -445,6 +455,7 @@ namespace LayerParam
         {
             using (Lua lua = new Lua())
             {
+                lua.State.Encoding = System.Text.Encoding.UTF8;
                 // DeclaredOnly restricts this to properties declared on ConfigParam itself.
                 var runtimeProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>()?.ParamTypes == ParamTypes.Run).ToList();
 
@@ -520,6 +531,7 @@ namespace LayerParam
             }
             using (Lua lua = new Lua())
             {
+                lua.State.Encoding = System.Text.Encoding.UTF8;
                 string retPath = string.Format("ret=dofile(\"{0}\")", LayerTechicIniFilePath.Replace('\\', '/'));
                 lua.DoString(retPath, "chunk");
                 // The file must return a table, and its keys are matched against the Config

@@ -38,6 +38,7 @@ namespace LayerParam
             StringBuilder createTmpTable = new StringBuilder();
             using (Lua lua = new Lua())
             {
+                lua.State.Encoding = System.Text.Encoding.UTF8;
                 lua.DoString("if GP == nil then GP = {} end", "chunk");            //用这段是为了判断该lua table是否已经存在，不存在则需要新建
                 lua.DoString("if GP[0] == nil then GP[0] = {} end", "chunk");
 
@@ -453,7 +454,7 @@ namespace LayerParam
         /// <param name="LayerParamIniFilePath">The layer param ini file path.</param>
         /// <param name="layerNames">The layer names.</param>
         /// <param name="layerCount">The layer count.</param>
-        public static void CreateNewDefaultLayerParamTable(Lua lua, List<Dictionary<string, LayerParamInfo>> listLayerParamdic, string LayerParamIniFilePath, string[] layerNames, int layerCount)
+        public static void CreateNewDefaultLayerParamTable(this Lua lua, List<Dictionary<string, LayerParamInfo>> listLayerParamdic, string LayerParamIniFilePath, string[] layerNames, int layerCount)
         {
             Dictionary<string, LayerParamInfo> dic = new Dictionary<string, LayerParamInfo>();
             // The file is run as a Lua script that must return a table holding OneLayerParam and

@@ -2,8 +2,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using LaserControls;
-using Weihong.Laser.CommonControls;
-using Weihong.Phoenix.UI.LaserControls;
+using Bravevia.Laser.CommonControls;
+using Bravevia.Phoenix.UI.LaserControls;
 
 namespace LayerParam
 {

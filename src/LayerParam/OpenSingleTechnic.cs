@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text;
 using System.Collections.Generic;
-using Bravevia.Laser.GroboUI;
 using Bravevia.Laser.CommonControls;
 using Microsoft.Win32;
 using NLua;

@@ -4,8 +4,8 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using Weihong.Laser.CommonControls;
-using Weihong.Phoenix.UI.LaserControls;
+using Bravevia.Laser.CommonControls;
+using Bravevia.Phoenix.UI.LaserControls;
 
 namespace LayerParam
 {

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using LayerParam;
 using TechnicLibraryManager;
 using Bravevia.Laser.CommonControls;
-using Bravevia.Phoenix.FileSystem;
 
 namespace LayerParam
 {

@@ -4,8 +4,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using NLua;
-using Weihong.Laser.CommonControls;
-using Weihong.Phoenix.UI.LaserControls;
+using Bravevia.Laser.CommonControls;
+using Bravevia.Phoenix.UI.LaserControls;
 
 namespace LayerParam
 {
@@ -31,7 +31,7 @@ namespace LayerParam
         /// </summary>
         private void TechnicLibraryManager_OnConfirmEvent(object sender, RoutedEventArgs e)
         {
-            if ((sender as TechnicLibraryManager) is TechnicLibraryManager manager)
+            if ((sender as Bravevia.Phoenix.UI.LaserControls.TechnicLibraryManager) is Bravevia.Phoenix.UI.LaserControls.TechnicLibraryManager manager)
             {
                 // Encoding.Default matches the encoding SaveTechnicDialog writes these files with.
                 string curLuaFileStr = File.ReadAllText(manager.SelectedFilePath, Encoding.Default);

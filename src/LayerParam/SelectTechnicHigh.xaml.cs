@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Bravevia.Laser.CommonControls;
 using TechnicLibraryManager;
-using Bravevia.Phoenix.FileSystem;
 using NLua;
 
 namespace LayerParam

@@ -11,7 +11,6 @@ using System.IO;
 using System.Windows.Shapes;
 using TechnicLibraryManager;
 using LaserControls;
-using LayerParam.Utility;
 
 namespace LayerParam
 {
@@ -55,6 +54,7 @@ namespace LayerParam
         private LayerParamUserControl()
         {
             lua = new Lua();
+            lua.State.Encoding = System.Text.Encoding.UTF8;
             listLayerParamdic = new List<Dictionary<string, LayerParamInfo>>();
             // The order of these seven names must match the layer indices and the Tag values 0 to
             // 6 of the copy combo box.
