@@ -566,6 +566,15 @@ namespace LayerParam
             // value.
             listLayerParamdic[CurLayerIndex]["Punch.Type"].Value = redButton?.Tag.ToString();
         }
+        /// <summary>
+        /// 切膜方式
+        /// </summary>
+        private void CutFilmButton_Checked(object sender, RoutedEventArgs e)
+        {
+            // Each cut-film button's Tag holds its CutFilmType value, written to the cut-film
+            // table, the last entry.
+            listLayerParamdic[listLayerParamdic.Count - 1]["CutFilmParam.CutFilmType"].Value = (sender as RadioButton)?.Tag.ToString();
+        }
 
         #region “出激光后启用切割跟随”相关
 
