@@ -340,8 +340,8 @@ namespace LaserControls
                 }
                 else
                 {
-                    indexs[0] = index + 1;
-                    indexs[1] = index - 1;
+                    indexs[0] = index - 1;
+                    indexs[1] = index + 1;
                 }
             }
 

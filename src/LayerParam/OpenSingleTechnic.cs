@@ -95,7 +95,8 @@ namespace LayerParam
             }
 
             //转换成string=>LayerParamInfo
-            LuaTable fields = (LuaTable)layerParamDialog.lua.GetTable("LayerParams")[0];
+            // Save writes the layer as the first positional entry of LayerParams, key 1.
+            LuaTable fields = (LuaTable)layerParamDialog.lua.GetTable("LayerParams")[1];
             // A fresh dictionary replaces dicParams so that keys from the previous layer cannot
             // survive into the imported set.
             layerParamDialog.dicParams = new Dictionary<string, LayerParamInfo>();
