@@ -457,7 +457,9 @@ namespace LayerParam
             {
                 lua.State.Encoding = System.Text.Encoding.UTF8;
                 // DeclaredOnly restricts this to properties declared on ConfigParam itself.
-                var runtimeProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>()?.ParamTypes == ParamTypes.Run).ToList();
+                // No base class declares them, so the attribute is read without the inherit walk,
+                // which would resolve every property's type, WPF's Visibility included.
+                var runtimeProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>(false)?.ParamTypes == ParamTypes.Run).ToList();
 
                 // The input script must define a global table named Params.
                 lua.DoString(inputParams, "chunk");
@@ -537,7 +539,7 @@ namespace LayerParam
                 // The file must return a table, and its keys are matched against the Config
                 // property names.
                 Dictionary<object, object> runtimeDic = lua.GetTableDict(lua.GetTable("ret"));
-                var runtimeProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>()?.ParamTypes == ParamTypes.Config).ToList();
+                var runtimeProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>(false)?.ParamTypes == ParamTypes.Config).ToList();
                 AssignAttributes(runtimeProperties, runtimeDic);
             }
         }
