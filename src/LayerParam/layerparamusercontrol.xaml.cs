@@ -572,8 +572,9 @@ namespace LayerParam
         private void CutFilmButton_Checked(object sender, RoutedEventArgs e)
         {
             // Each cut-film button's Tag holds its CutFilmType value, written to the cut-film
-            // table, the last entry.
-            listLayerParamdic[listLayerParamdic.Count - 1]["CutFilmParam.CutFilmType"].Value = (sender as RadioButton)?.Tag.ToString();
+            // table, the last entry. A single layer has no cut-film table.
+            if (listLayerParamdic[listLayerParamdic.Count - 1].TryGetValue("CutFilmParam.CutFilmType", out var cutFilmType))
+                cutFilmType.Value = (sender as RadioButton)?.Tag.ToString();
         }
 
         #region “出激光后启用切割跟随”相关
