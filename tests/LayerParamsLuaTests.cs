@@ -64,6 +64,9 @@ public class LayerParamsLuaTests
         layers[0]["Enabled"].Value = "False";
         layers[0]["Remark"].Value = "a]]b";
         layers[1]["Remark"].Value = "ends]";
+        // Text that a grouped number reads as, and a list element, whose key is a number.
+        layers[2]["Remark"].Value = "1,5";
+        layers[2].ReplaceValue("Cut.Points[1]", "5");
         layers[7]["CutFilmParam.Remark"].Value = "膜]=]";
         var written = layers.Select(layer => layer.ToDictionary(p => p.Key.Replace("CutFilmParam.", ""), p => p.Value.Value)).ToList();
 

@@ -4,6 +4,7 @@ namespace Bravevia.Phoenix.UI.LaserControls
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
+    using Bravevia.Laser.CommonControls;
     using Phoenix = Bravevia.Phoenix.Framework.Phoenix;
 
     /// <summary>
@@ -63,6 +64,12 @@ namespace Bravevia.Phoenix.UI.LaserControls
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
+            // ':' separates the remark fields.
+            if (RemarkBoxes.Any(t => t.Text.Contains(":")))
+            {
+                CustomMessageBox.ShowOK(Localizer.LS("Lua.InvalidColon", "存在非法字符':'，请修改文本！"), "Error", Localizer.LS("UI.Yes", "是"));
+                return;
+            }
             TechnicRemarks = string.Join(":", RemarkBoxes.Select(t => t.Text));
             Remark = string.Join("-", TbLaserPower.Text, TbMaterial.Text, TbMaterialThickness.Text, TbCutType.Text, TbGas.Text, TbJet.Text, TbJetSize.Text);
             if (!string.IsNullOrEmpty(TbUserDefine.Text))

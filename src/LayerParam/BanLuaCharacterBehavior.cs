@@ -51,10 +51,10 @@ namespace LayerParam
 
         void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
-            // Unhooked after the first Loaded so a later Loaded does not subscribe to Closing a
+            // Unhooked after the first Loaded so a later Loaded does not subscribe to Closed a
             // second time.
             this.AssociatedObject.Loaded -= AssociatedObject_Loaded;
-            Window.GetWindow(this.AssociatedObject).Closing += OnWindowClosing;
+            Window.GetWindow(this.AssociatedObject).Closed += OnWindowClosed;
         }
 
         protected override void OnDetaching()
@@ -63,9 +63,9 @@ namespace LayerParam
             base.OnDetaching();
         }
 
-        private void OnWindowClosing(object sender, CancelEventArgs e)
+        private void OnWindowClosed(object sender, EventArgs e)
         {
-            Window.GetWindow(this.AssociatedObject).Closing -= OnWindowClosing;
+            Window.GetWindow(this.AssociatedObject).Closed -= OnWindowClosed;
             // Detaching on close runs OnDetaching, which removes the TextChanged handler.
             this.Detach();
         }

@@ -84,7 +84,7 @@ namespace LayerParam
         /// Fields are "enable;upper;lower" in the order ParseFocusParams reads them.
         /// </summary>
         [ParamType(ParamTypes.Run)]
-        public string FocusInfos { get; set; } = "false;0;100;";
+        public string FocusInfos { get; set; } = "false;100;0;";
 
         [ParamType(ParamTypes.Run)]
         public int PlatformType { get; set; }

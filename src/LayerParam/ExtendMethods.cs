@@ -3,6 +3,7 @@ namespace LayerParam
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Globalization;
     using System.Linq;
     using System.Text;
     using System.Runtime.Serialization;
@@ -33,8 +34,8 @@ namespace LayerParam
             // Serializes one layer's parameters as Lua table text. Each parameter is assigned at
             // its Path under GP[0] in a scratch Lua state, and GP[0] is then written back out with
             // ToLuaString, so the result nests by path. A null value becomes a long string holding
-            // one space. Text that parses as a number or boolean is written bare in lower case, so
-            // "True" becomes true. Anything else becomes a long string.
+            // one space. Text that parses as a Lua number (no group separators) or boolean is
+            // written bare in lower case, so "True" becomes true. Anything else becomes a long string.
             StringBuilder createTmpTable = new StringBuilder();
             using (Lua lua = new Lua())
             {
@@ -54,7 +55,7 @@ namespace LayerParam
                     {
                         value = "[[ ]]";
                     }
-                    else if (double.TryParse(singleParam.Value.Value, out number) || bool.TryParse(singleParam.Value.Value, out isBool))
+                    else if (double.TryParse(singleParam.Value.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out number) || bool.TryParse(singleParam.Value.Value, out isBool))
                     {
                         value = singleParam.Value.Value.ToLower();
                     }
@@ -157,12 +158,15 @@ namespace LayerParam
                 }
                 else
                 {
+                    int intKey = -1;
                     double number = 0;
                     bool isBool = false;
                     // Leaf values follow the same rule as ToLuaTableString: numbers and booleans
-                    // bare in lower case, other text as a long string.
-                    luaString.Append(double.TryParse(item.Value.ToString(), out number) || bool.TryParse(item.Value.ToString(), out isBool) ? string.Format("\r\n\t{0}{1}={2},", blankString, item.Key.ToString(), item.Value.ToString().ToLower())
-                         : string.Format("\r\n\t{0}{1}={2},", blankString, item.Key.ToString(), ToLuaLongString(item.Value.ToString())));
+                    // bare in lower case, other text as a long string. Integer keys are written as
+                    // [n]= here too.
+                    string key = int.TryParse(item.Key.ToString(), out intKey) ? "[" + item.Key.ToString() + "]" : item.Key.ToString();
+                    luaString.Append(double.TryParse(item.Value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out number) || bool.TryParse(item.Value.ToString(), out isBool) ? string.Format("\r\n\t{0}{1}={2},", blankString, key, item.Value.ToString().ToLower())
+                         : string.Format("\r\n\t{0}{1}={2},", blankString, key, ToLuaLongString(item.Value.ToString())));
                 }
             }
             luaString.AppendFormat("\r\n{0}{1},", blankString, "}");

@@ -54,6 +54,14 @@ namespace LayerParam
             base.OnClosing(e);
         }
 
+        protected override void OnClosed(System.EventArgs e)
+        {
+            // The sample data is the caller's and outlives the dialog.
+            FpCurve.SampleData.RepaintCurveHandler -= FpCurve.StrikeRender;
+            FfCurve.SampleData.RepaintCurveHandler -= FfCurve.StrikeRender;
+            base.OnClosed(e);
+        }
+
         /// <summary>
         /// 窗口数据参数
         /// </summary>

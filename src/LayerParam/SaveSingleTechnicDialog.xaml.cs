@@ -113,6 +113,17 @@ namespace LayerParam
                 CustomMessageBox.ShowOK(Localizer.LS("Lua.CannotBeEmpty", "信息不允许为空！"), "Error", Localizer.LS("UI.Yes", "是"));
                 return;
             }
+            // ':' separates the remark fields, and thickness and diameter must be numbers.
+            if (material.Contains(":") || remark.Contains(":"))
+            {
+                CustomMessageBox.ShowOK(Localizer.LS("Lua.InvalidColon", "存在非法字符':'，请修改文本！"), "Error", Localizer.LS("UI.Yes", "是"));
+                return;
+            }
+            if (!double.TryParse(materialThickness, out _) || !double.TryParse(diameter, out _))
+            {
+                CustomMessageBox.ShowOK(Localizer.LS("Lua.NotANumber", "板厚和喷嘴直径必须是数字！"), "Error", Localizer.LS("UI.Yes", "是"));
+                return;
+            }
 
             string process = string.Empty;
             if (processIndex == 0) process = "S";
@@ -183,12 +194,14 @@ namespace LayerParam
                 layerParamUserControl.FileName.Text = saveFile.SafeFileName;
                 layerParamUserControl.FileName.ToolTip = saveFile.SafeFileName;
             }
+            else
+                return;
             //设置新的备注文本
             curLayerParams["Remark"].Value = fileContext;
             //拆分备注文本
             string[] rems = TechnicRemarks.Split(':');
             // remarkFields is paired with the split remark by position. It must have no more than
-            // eight entries, and a colon typed in a text field shifts every later field.
+            // eight entries.
             for (int i = 0; i < layerParamUserControl.remarkFields.Length; i++)
             {
                 if (curLayerParams.ContainsKey(layerParamUserControl.remarkFields[i]))

@@ -56,14 +56,15 @@ namespace LayerParam
         {
            if (layerParamUserControl.ConfigParam.StartAction == 1 || layerParamUserControl.ConfigParam.StartAction == 2)
            {
-              // Index 7 of that table is taken as the option group. For an offline library with
+              // The last entry of that table is the option group. For an offline library with
               // StartAction 1 or 2, its remarks are cleared so that the current process
               // description is kept.
-              LuaTable ltTech = layerParamUserControl.lua.GetTable("SelectedLayerParams")[7] as LuaTable;
+              LuaTable ltTech = table[table.Keys.Count - 1] as LuaTable;
               if (ltTech != null)
               {
                  ltTech["Remark"] = null;
                  ltTech["TechnicRemarks"] = null;
+                 ltTech.Dispose();
               }
            }
         }

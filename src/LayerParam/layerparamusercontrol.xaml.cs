@@ -443,9 +443,9 @@ namespace LayerParam
                 // Single-layer mode compares the one dictionary against
                 // Params.LayerParams.SingleParams.
                 if (listLayerParamdic[0]["Enabled"].Value != tableLayerParams["Enabled"].ToString()
-                    || (listLayerParamdic[0]["CutFilmEnabled"].Value != tableLayerParams["CutFilmEnabled"].ToString() && listLayerParamdic[0].ContainsKey("CutFilmEnabled"))
-                    || (listLayerParamdic[0]["Punch.PrePunchEnabled"].Value != tableLayerParams["Punch.PrePunchEnabled"].ToString() && listLayerParamdic[0].ContainsKey("Punch.PrePunchEnabled"))
-                    || (listLayerParamdic[0]["HighSpeedMicroJoinEnabled"].Value != tableLayerParams["HighSpeedMicroJoinEnabled"].ToString() && listLayerParamdic[0].ContainsKey("HighSpeedMicroJoinEnabled")))
+                    || (listLayerParamdic[0].ContainsKey("CutFilmEnabled") && listLayerParamdic[0]["CutFilmEnabled"].Value != tableLayerParams["CutFilmEnabled"].ToString())
+                    || (listLayerParamdic[0].ContainsKey("Punch.PrePunchEnabled") && listLayerParamdic[0]["Punch.PrePunchEnabled"].Value != tableLayerParams["Punch.PrePunchEnabled"].ToString())
+                    || (listLayerParamdic[0].ContainsKey("HighSpeedMicroJoinEnabled") && listLayerParamdic[0]["HighSpeedMicroJoinEnabled"].Value != tableLayerParams["HighSpeedMicroJoinEnabled"].ToString()))
                 {
                     ModifyFlags |= 2;
                 }
@@ -469,9 +469,9 @@ namespace LayerParam
 
                     }
                     else if (listLayerParamdic[index]["Enabled"].Value != tableLayerParam["Enabled"].ToString()
-                             || (listLayerParamdic[index]["CutFilmEnabled"].Value != tableLayerParam["CutFilmEnabled"].ToString() && listLayerParamdic[index].ContainsKey("CutFilmEnabled"))
-                             || (listLayerParamdic[index]["Punch.PrePunchEnabled"].Value != tableLayerParam["Punch.PrePunchEnabled"].ToString() && listLayerParamdic[index].ContainsKey("Punch.PrePunchEnabled"))
-                             || (listLayerParamdic[index]["HighSpeedMicroJoinEnabled"].Value != tableLayerParam["HighSpeedMicroJoinEnabled"].ToString() && listLayerParamdic[index].ContainsKey("HighSpeedMicroJoinEnabled"))
+                             || (listLayerParamdic[index].ContainsKey("CutFilmEnabled") && listLayerParamdic[index]["CutFilmEnabled"].Value != tableLayerParam["CutFilmEnabled"].ToString())
+                             || (listLayerParamdic[index].ContainsKey("Punch.PrePunchEnabled") && listLayerParamdic[index]["Punch.PrePunchEnabled"].Value != tableLayerParam["Punch.PrePunchEnabled"].ToString())
+                             || (listLayerParamdic[index].ContainsKey("HighSpeedMicroJoinEnabled") && listLayerParamdic[index]["HighSpeedMicroJoinEnabled"].Value != tableLayerParam["HighSpeedMicroJoinEnabled"].ToString())
                        )
                         {
                         ModifyFlags |= 2;
@@ -584,6 +584,8 @@ namespace LayerParam
             var chk = sender as CheckBox;
             // Outside-cut follow needs a positive outside follow height. Turning it on clears
             // fixed-height cutting, so the two are never both set by this handler.
+            if (chk?.IsChecked == false)
+                return;
             if (ConfigParam.OutsideCutHeight <= 0)
             {
                 CustomMessageBox.ShowOK(Localizer.LS("Lua.SetOutsideHeightFirst", "请先设定板外跟随高度！"), ExtendMethods.GetAppName(), Localizer.LS("UI.Confirm", "确定"), "Error");
@@ -706,6 +708,8 @@ namespace LayerParam
             fpMappingDialog.FpOperator.RepaintCurveHandler -= FitCurveFpPreview.StrikeRender;
             fpMappingDialog.fitGridFf.RepaintCurveHandler -= FitCurveFfPreview.StrikeRender;
             fpMappingDialog.FfOperator.RepaintCurveHandler -= FitCurveFfPreview.StrikeRender;
+            fpMappingDialog.fitGridFp.SampleData.RepaintCurveHandler -= FitCurveFpPreview.StrikeRender;
+            fpMappingDialog.fitGridFf.SampleData.RepaintCurveHandler -= FitCurveFfPreview.StrikeRender;
         }
 
         private void RegisterEvents(FpMappingDialog fpMappingDialog)
