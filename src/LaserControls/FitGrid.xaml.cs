@@ -158,7 +158,8 @@ namespace LaserControls
             var rv = (Point)FpGrid.SelectedItem;
             var displayIndex = e.Column.DisplayIndex;
             var textBox = e.EditingElement as TextBox;
-            if (textBox == null)
+            // A cancelled edit (Escape) keeps the point as it is.
+            if (textBox == null || e.EditAction == DataGridEditAction.Cancel)
             {
                 return;
             }

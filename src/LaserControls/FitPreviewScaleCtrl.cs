@@ -26,7 +26,7 @@ namespace LaserControls
         /// <summary>
         /// 坐标值显示的单位
         /// </summary>
-        public string ScaleUnitName { get; set; }
+        public string ScaleUnitName { get; set; } = string.Empty;
 
         public double ScaleMarkLen { get; set; }
 

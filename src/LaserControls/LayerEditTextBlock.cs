@@ -76,7 +76,8 @@ namespace LaserControls
         /// <summary>
         /// Rejects an empty name, or one longer than 50 characters, by showing an error box and
         /// writing the old value back. The write-back re-enters this callback with the old value as
-        /// the new one, so the old value goes through the same checks.
+        /// the new one, so the old value goes through the same checks. Null, the default, is taken as
+        /// it is.
         /// </summary>
         static void OnTextPropertyValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -86,7 +87,7 @@ namespace LaserControls
                 return;
             }
 
-            if (object.Equals(e.NewValue, e.OldValue))
+            if (e.NewValue == null || object.Equals(e.NewValue, e.OldValue))
             {
                 return;
             }
@@ -96,14 +97,14 @@ namespace LaserControls
             if (string.IsNullOrEmpty(e.NewValue.ToString()))
             {
                 CustomMessageBox.ShowOK(Localizer.LS("UI.LayerNameUnlegal", "图层名含有空格或非法字符，请重新输入！"), "", Localizer.LS("UI.Sure", "确定"), "Error");
-                obj.Text = e.OldValue.ToString();
+                obj.Text = (string)e.OldValue;
                 return;
             }
             // The limit is inclusive: 50 characters are accepted, 51 are rejected.
             if (e.NewValue.ToString().Length > 50)
             {
                 CustomMessageBox.ShowOK(Localizer.LS("UI.LayerNameTooLong", "图层名不能超过50个字符，请重新输入！"), "", Localizer.LS("UI.Sure", "确定"), "Error");
-                obj.Text = e.OldValue.ToString();
+                obj.Text = (string)e.OldValue;
             }
         }
 

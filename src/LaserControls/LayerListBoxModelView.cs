@@ -143,7 +143,7 @@ namespace LaserControls
             {
                 return;
             }
-            Lua lua = new Lua();
+            using Lua lua = new Lua();
             lua.State.Encoding = System.Text.Encoding.UTF8;
             lua.DoString(source, "chunk");
             var layerParamList = (LuaTable)lua.GetTable("Params.LayerParams");
@@ -190,7 +190,6 @@ namespace LaserControls
                     }
                 }
             }
-            lua.Dispose();
         }
 
         /// <summary>
@@ -204,6 +203,7 @@ namespace LaserControls
             {
                 foreach (Layer layer in allDataList)
                 {
+                    layer.IsVisible = true;
                     dataList.Add(layer);
                 }
             }
@@ -211,6 +211,7 @@ namespace LaserControls
             {
                 foreach (Layer layer in allDataList)
                 {
+                    layer.IsVisible = layer.IsUsed;
                     if (layer.IsUsed)
                     {
                         dataList.Add(layer);

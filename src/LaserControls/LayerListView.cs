@@ -172,9 +172,10 @@ namespace LaserControls
         {
             if (!string.IsNullOrWhiteSpace(Source))
             {
+                var index = this.CurLayerIndex;
                 LayerListBoxModelView.Instance.Colors = Colors; //赋值颜色列表
                 LayerListBoxModelView.Instance.Source = Source; //赋值图层列表
-                RefreshList();
+                RefreshList(index);
             }
         }
 
@@ -182,12 +183,13 @@ namespace LaserControls
         /// <summary>
         /// 设置数据
         /// </summary>
-        private void RefreshList()
+        private void RefreshList(int? selectedLayerIndex = null)
         {
-            // The selected layer's Index is read before the list is reset. Afterwards the row
-            // holding that Index is selected again, or the first row if it is gone. ShowAll is
-            // pushed to the model before the list is read, so the rows follow the current setting.
-            var index = this.CurLayerIndex;
+            // The selected layer's Index is read before the list is reset, or given by Refresh,
+            // which reads it before the script is parsed again. Afterwards the row holding that
+            // Index is selected again, or the first row if it is gone. ShowAll is pushed to the
+            // model before the list is read, so the rows follow the current setting.
+            var index = selectedLayerIndex ?? this.CurLayerIndex;
 
             // Reset Binding.
             LayerListBoxModelView.Instance.ShowAll = ShowAll;
