@@ -148,23 +148,21 @@ namespace LayerParam
             luaString.AppendFormat("\r\n{0}{1}", blankString, "{");
             foreach (var item in lua.GetTableDict(luaTable))
             {
+                int intKey = -1;
+                // Keys that parse as integers are written as [n]=, because a Lua name can't start
+                // with a digit.
+                string key = int.TryParse(item.Key.ToString(), out intKey) ? "[" + item.Key.ToString() + "]" : item.Key.ToString();
                 if (item.Value.GetType() == typeof(LuaTable))
                 {
-                    int intKey = -1;
-                    // Nested-table keys that parse as integers are written as [n]=, because a Lua
-                    // name can't start with a digit.
-                    luaString.Append(int.TryParse(item.Key.ToString(), out intKey) ? string.Format("\r\n\t{0}[{1}]=", blankString, item.Key.ToString()) : string.Format("\r\n\t{0}{1}=", blankString, item.Key.ToString()));
+                    luaString.Append(string.Format("\r\n\t{0}{1}=", blankString, key));
                     (item.Value as LuaTable).ToLuaString(lua, luaString, deep + 1);
                 }
                 else
                 {
-                    int intKey = -1;
                     double number = 0;
                     bool isBool = false;
                     // Leaf values follow the same rule as ToLuaTableString: numbers and booleans
-                    // bare in lower case, other text as a long string. Integer keys are written as
-                    // [n]= here too.
-                    string key = int.TryParse(item.Key.ToString(), out intKey) ? "[" + item.Key.ToString() + "]" : item.Key.ToString();
+                    // bare in lower case, other text as a long string.
                     luaString.Append(double.TryParse(item.Value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out number) || bool.TryParse(item.Value.ToString(), out isBool) ? string.Format("\r\n\t{0}{1}={2},", blankString, key, item.Value.ToString().ToLower())
                          : string.Format("\r\n\t{0}{1}={2},", blankString, key, ToLuaLongString(item.Value.ToString())));
                 }
