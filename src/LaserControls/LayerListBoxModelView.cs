@@ -146,12 +146,12 @@ namespace LaserControls
             using Lua lua = new Lua();
             lua.State.Encoding = System.Text.Encoding.UTF8;
             lua.DoString(source, "chunk");
-            var layerParamList = (LuaTable)lua.GetTable("Params.LayerParams");
+            var layerParamList = lua.GetTable("Params.LayerParams");
             var singleLayerParams = layerParamList["SingleParams"];
 
             if (singleLayerParams != null)
             {
-                string layerName = (string)lua.GetString("Params.LayerParams.SingleParams.Name");
+                string layerName = lua.GetString("Params.LayerParams.SingleParams.Name");
                 int layerIndex = 0;
                 int.TryParse(lua.GetString("Params.LayerParams.SingleParams.Index"), out layerIndex);
                 int color = 0;

@@ -631,7 +631,7 @@ namespace LayerParam
                 var gasParam = item.Value;
                 if (System.Convert.ToInt32(value) == gasParam.GasIndex)
                 {
-                    index = System.Convert.ToInt32(item.Key);
+                    index = item.Key;
                     break;
                 }
             }

@@ -469,8 +469,8 @@ namespace LayerParam
             // string literal.
             string doString = string.Format("ret=dofile(\"{0}\")", LayerParamIniFilePath.Replace('\\', '/'));
             lua.DoString(doString, "chunk");
-            var singleLayerLuaTable = (LuaTable)lua.GetTable("ret.OneLayerParam");
-            var globalLayerLuaTable = (LuaTable)lua.GetTable("ret.GlobalParam");
+            var singleLayerLuaTable = lua.GetTable("ret.OneLayerParam");
+            var globalLayerLuaTable = lua.GetTable("ret.GlobalParam");
             // Builds layerCount-1 layer entries plus one global entry, so the global one comes
             // last, as ToLuaTableString expects. layerNames needs at least layerCount-1 names.
             // E.g. layerCount 7 gives layers with Index 0 to 5 and a global entry with Index 7.

@@ -42,7 +42,7 @@ namespace LayerParam
         /// <param name="e"></param>
         private void SaveTechnic_OnSaveFileEvent(object sender, RoutedEventArgs e)
         {
-            if ((sender as SaveTechnic) is SaveTechnic technic)
+            if (sender is SaveTechnic technic)
             {
                 // Remark mode edits curLayerParams in place and writes no file.
                 if (isModifiedRemark)

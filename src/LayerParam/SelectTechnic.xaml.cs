@@ -31,7 +31,7 @@ namespace LayerParam
         /// </summary>
         private void TechnicLibraryManager_OnConfirmEvent(object sender, RoutedEventArgs e)
         {
-            if ((sender as Bravevia.Phoenix.UI.LaserControls.TechnicLibraryManager) is Bravevia.Phoenix.UI.LaserControls.TechnicLibraryManager manager)
+            if (sender is Bravevia.Phoenix.UI.LaserControls.TechnicLibraryManager manager)
             {
                 // Encoding.Default matches the encoding SaveTechnicDialog writes these files with.
                 string curLuaFileStr = File.ReadAllText(manager.SelectedFilePath, Encoding.Default);
