@@ -248,7 +248,7 @@ namespace LayerParam
             BindingParam = new BindingParam();
         }
 
-        private List<string> speedUnits = new List<string>();
+        private List<string> velocityUnits = new List<string>();
 
         /// <summary>
         /// Every read clears and refills the same list instance from the unit system in effect at
@@ -258,28 +258,28 @@ namespace LayerParam
         {
             get
             {
-                if (speedUnits.Count > 0)
+                if (velocityUnits.Count > 0)
                 {
-                    speedUnits.Clear();
+                    velocityUnits.Clear();
                 }
                 // The metric system offers three velocity units; any other system offers only
                 // in/min.
                 if (UnitService.UnitSystem == UnitSystem.MetricSystem)
                 {
-                    speedUnits.Add("mm/s");
-                    speedUnits.Add("mm/min");
+                    velocityUnits.Add("mm/s");
+                    velocityUnits.Add("mm/min");
 
-                    speedUnits.Add("m/min");
+                    velocityUnits.Add("m/min");
                 }
                 else
                 {
-                    speedUnits.Add("in/min");
+                    velocityUnits.Add("in/min");
                 }
-                return speedUnits;
+                return velocityUnits;
             }
             set
             {
-                speedUnits = value;
+                velocityUnits = value;
             }
         }
 
@@ -369,18 +369,18 @@ namespace LayerParam
                     lua.State.Encoding = System.Text.Encoding.UTF8;
                     // Backslashes become '/' because a backslash inside a Lua string literal
                     // starts an escape.
-                    string retPath = string.Format("ret=dofile(\"{0}\")", LayerParamIniFilePath.Replace('\\', '/'));
-                    lua.DoString(retPath, "chunk");
+                    string doString = string.Format("ret=dofile(\"{0}\")", LayerParamIniFilePath.Replace('\\', '/'));
+                    lua.DoString(doString, "chunk");
                     // The script must return a table with a WorkCoors field. It is run again on
                     // every read of this property.
-                    LuaTable luaRet = lua.GetTable("ret.WorkCoors");
+                    LuaTable workCoors = lua.GetTable("ret.WorkCoors");
                     // Entries are read at the keys 0 through Count-1, and each of those keys must
                     // hold a value.
-                    for (int i = 0; i < luaRet.Keys.Count; i++)
+                    for (int i = 0; i < workCoors.Keys.Count; i++)
                     {
-                        workCoorTypes.Add(luaRet[i].ToString());
+                        workCoorTypes.Add(workCoors[i].ToString());
                     }
-                    luaRet.Dispose();
+                    workCoors.Dispose();
                 }
                 return workCoorTypes;
             }
@@ -534,13 +534,13 @@ namespace LayerParam
             using (Lua lua = new Lua())
             {
                 lua.State.Encoding = System.Text.Encoding.UTF8;
-                string retPath = string.Format("ret=dofile(\"{0}\")", LayerTechicIniFilePath.Replace('\\', '/'));
-                lua.DoString(retPath, "chunk");
+                string doString = string.Format("ret=dofile(\"{0}\")", LayerTechicIniFilePath.Replace('\\', '/'));
+                lua.DoString(doString, "chunk");
                 // The file must return a table, and its keys are matched against the Config
                 // property names.
-                Dictionary<object, object> runtimeDic = lua.GetTableDict(lua.GetTable("ret"));
-                var runtimeProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>(false)?.ParamTypes == ParamTypes.Config).ToList();
-                AssignAttributes(runtimeProperties, runtimeDic);
+                Dictionary<object, object> configDic = lua.GetTableDict(lua.GetTable("ret"));
+                var configProperties = GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(t => t.GetCustomAttribute<ParamTypeAttribute>(false)?.ParamTypes == ParamTypes.Config).ToList();
+                AssignAttributes(configProperties, configDic);
             }
         }
 

@@ -266,19 +266,19 @@ namespace LayerParam
             Dictionary<string, LayerParamInfo> result;
             // Copies by writing and reading back with DataContractSerializer, so only members that
             // serializer writes survive the copy.
-            using (MemoryStream Stream = new MemoryStream())
+            using (MemoryStream stream = new MemoryStream())
             {
                 // Create a serializer object to perform the serialization.
                 DataContractSerializer serializer = new DataContractSerializer(typeof(Dictionary<string, LayerParamInfo>));
                 // Use the serializer object to serialize the data objects into the memory stream.
-                serializer.WriteObject(Stream, source);
+                serializer.WriteObject(stream, source);
 
                 // Reset the position of the stream so we can read it.
-                Stream.Seek(0, SeekOrigin.Begin);
+                stream.Seek(0, SeekOrigin.Begin);
 
                 // Use the serializer object to deserialize the data stored in the memory stream.
-                result = serializer.ReadObject(Stream) as Dictionary<string, LayerParamInfo>;
-                Stream.Close();
+                result = serializer.ReadObject(stream) as Dictionary<string, LayerParamInfo>;
+                stream.Close();
             }
             return result;
         }
@@ -431,9 +431,8 @@ namespace LayerParam
             // Application.Current.Windows is returned. Otherwise, or when no windows are open,
             // MainWindow is returned.
             bool isFound = false;
-            var ret = System.Windows.Application.Current.Windows;
-            isFound = false;
-            foreach (Window item in ret)
+            var windows = System.Windows.Application.Current.Windows;
+            foreach (Window item in windows)
             {
 
                 window.Dispatcher.Invoke(new Func<bool>(() =>

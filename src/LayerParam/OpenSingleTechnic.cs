@@ -20,7 +20,7 @@ namespace LayerParam
         /// Owning control whose Lua state, layer list, template and file-name label are all updated
         /// by an import.
         /// </summary>
-        private readonly LayerParamUserControl layerParamDialog;
+        private readonly LayerParamUserControl layerParamUserControl;
         private readonly Dictionary<string, LayerParamInfo> curLayerParams;
         /// <summary>
         /// 用的同一个Dictionary 当前层参数
@@ -29,7 +29,7 @@ namespace LayerParam
         public OpenSingleTechnic(Dictionary<string, LayerParamInfo> curLayerParams, LayerParamUserControl layerParamUserControl)
         {
             this.curLayerParams = curLayerParams;
-            layerParamDialog = layerParamUserControl;
+            this.layerParamUserControl = layerParamUserControl;
         }
         ///<summary>
         ///读取技术库中的加工参数
@@ -62,8 +62,8 @@ namespace LayerParam
                     //开始导入
                     this.ImportLayerParams(fileDialog.FileName);
 
-                    layerParamDialog.FileName.Text= fileDialog.SafeFileName;
-                    layerParamDialog.FileName.ToolTip = fileDialog.SafeFileName;
+                    layerParamUserControl.FileName.Text= fileDialog.SafeFileName;
+                    layerParamUserControl.FileName.ToolTip = fileDialog.SafeFileName;
                     return fileDialog.FileName;
                 }
                 else
@@ -84,7 +84,7 @@ namespace LayerParam
             // another encoding would garble non-ASCII material names and remarks.
             string readText = File.ReadAllText(filePath, Encoding.Default);
             //参数文件只是数据表，在独立的空环境中以文本方式加载，仅取出LayerParams
-            using (LuaFunction loader = (LuaFunction)layerParamDialog.lua.DoString(
+            using (LuaFunction loader = (LuaFunction)layerParamUserControl.lua.DoString(
                 "return function(text) local env = {} local chunk = assert(load(text, 'chunk', 't', env)) chunk() LayerParams = env.LayerParams end",
                 "loader")[0])
             {
@@ -96,16 +96,16 @@ namespace LayerParam
 
             //转换成string=>LayerParamInfo
             // Save writes the layer as the first positional entry of LayerParams, key 1.
-            LuaTable fields = (LuaTable)layerParamDialog.lua.GetTable("LayerParams")[1];
+            LuaTable fields = (LuaTable)layerParamUserControl.lua.GetTable("LayerParams")[1];
             // A fresh dictionary replaces dicParams so that keys from the previous layer cannot
             // survive into the imported set.
-            layerParamDialog.dicParams = new Dictionary<string, LayerParamInfo>();
-            ExtendMethods.ToLayerParam(fields, layerParamDialog.lua, layerParamDialog.dicParams);
+            layerParamUserControl.dicParams = new Dictionary<string, LayerParamInfo>();
+            ExtendMethods.ToLayerParam(fields, layerParamUserControl.lua, layerParamUserControl.dicParams);
             //保存到模板
-            layerParamDialog.listLayerParamdic[layerParamDialog.CurLayerIndex] = layerParamDialog.dicParams.CopyToTemplate(layerParamDialog.normalLayerTemplate);
+            layerParamUserControl.listLayerParamdic[layerParamUserControl.CurLayerIndex] = layerParamUserControl.dicParams.CopyToTemplate(layerParamUserControl.normalLayerTemplate);
             // The stored layer is refreshed first and the UI is then bound to that stored copy,
             // not to dicParams.
-            layerParamDialog.ValueSetBinding(layerParamDialog.listLayerParamdic[layerParamDialog.CurLayerIndex]);
+            layerParamUserControl.ValueSetBinding(layerParamUserControl.listLayerParamdic[layerParamUserControl.CurLayerIndex]);
             fields?.Dispose();//释放
         }
     }

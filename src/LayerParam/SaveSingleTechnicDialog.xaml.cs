@@ -64,8 +64,8 @@ namespace LayerParam
         /// </summary>
         private void Tb_LostFocus(object sender, RoutedEventArgs e)
         {
-            string sEee = e.Source.ToString();
-            if (sEee.IndexOf('-') > -1 || sEee.IndexOf('[') > -1 || sEee.IndexOf(']') > -1)
+            string sourceText = e.Source.ToString();
+            if (sourceText.IndexOf('-') > -1 || sourceText.IndexOf('[') > -1 || sourceText.IndexOf(']') > -1)
             {
                 CustomMessageBox.ShowOK(Localizer.LS("Lua.InvalidCharactersDected", "存在非法字符‘-’,'[',']'，请修改文本！"), "Error", Localizer.LS("UI.Yes", "是"));
             }

@@ -75,16 +75,16 @@ namespace LayerParam
                     string version = "2.0";
                     string type = "[[NORMAL]]";
                     string luaTable = curLayerParams.ToSingleLayerParams(technic.TechnicRemarks, technic.Remark).ToLuaTableString();
-                    StringBuilder stringWriter = new StringBuilder();
+                    StringBuilder stringBuilder = new StringBuilder();
                     // The braces are passed as arguments because literal braces in a format string
                     // would be read as placeholders. The result is "LayerParams = {", then
                     // Version=2.0, Type=[[NORMAL]] and SingleParams=..., then "}". SelectTechnic
                     // runs this Lua and reads it back as LayerParams.SingleParams.
-                    stringWriter.AppendFormat("LayerParams = {0}\r\n\tVersion={1},\r\n\tType={2},\r\n\tSingleParams={3}\r\n{4}", "{", version, type, luaTable, "}");
+                    stringBuilder.AppendFormat("LayerParams = {0}\r\n\tVersion={1},\r\n\tType={2},\r\n\tSingleParams={3}\r\n{4}", "{", version, type, luaTable, "}");
                     // Passing false overwrites an existing file instead of appending to it.
                     using (StreamWriter sw = new StreamWriter(filePathName, false, Encoding.Default))
                     {
-                        sw.Write(stringWriter.ToString());
+                        sw.Write(stringBuilder.ToString());
                     }
                 }
             }

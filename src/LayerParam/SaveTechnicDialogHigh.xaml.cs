@@ -70,25 +70,25 @@ namespace LayerParam
              return;
           }
           bool isOK = true;
-          var tp = (TechnicInfoPage)sender;
-          string remark = string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}", tp.LaserPower,tp.Material,tp.MaterialThickness,
-                                    tp.ProcessType,tp.CutGas,tp.JetType,tp.JetDiameter) ;
+          var page = (TechnicInfoPage)sender;
+          string remark = string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}", page.LaserPower,page.Material,page.MaterialThickness,
+                                    page.ProcessType,page.CutGas,page.JetType,page.JetDiameter) ;
           // The remark is the seven description fields joined by "-", with the free text appended
           // only when it is not empty, e.g. "3000-SS-2-Cut-N2-Single-1.5-test".
-          remark = string.IsNullOrEmpty(tp.Remark) ? remark : string.Format("{0}-{1}", remark, tp.Remark);
+          remark = string.IsNullOrEmpty(page.Remark) ? remark : string.Format("{0}-{1}", remark, page.Remark);
           // In remark-only mode only RelatedLayerParams is updated and nothing is written to the
           // library, so isOK stays true and the dialog always closes.
           if (IsModifiedRemark)
           {
              this.RelatedLayerParams["CutFilmParam.Remark"].Value = remark;
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.Jet", tp.JetType);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.JetSize", tp.JetDiameter);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.LaserPower", tp.LaserPower);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.Material", tp.Material);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.MaterialThickness", tp.MaterialThickness);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.Gas", tp.CutGas);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.CutType", tp.ProcessType);
-             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.UserDefine", tp.Remark);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.Jet", page.JetType);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.JetSize", page.JetDiameter);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.LaserPower", page.LaserPower);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.Material", page.Material);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.MaterialThickness", page.MaterialThickness);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.Gas", page.CutGas);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.CutType", page.ProcessType);
+             this.RelatedLayerParams.ReplaceValue("CutFilmParam.TechnicRemarks.UserDefine", page.Remark);
              
           }
           else
@@ -109,22 +109,22 @@ namespace LayerParam
              }
              var lastLayer = copiedLayerParams[copiedLayerParams.Count - 1];
              lastLayer["CutFilmParam.Remark"].Value = remark;
-             lastLayer["CutFilmParam.TechnicRemarks.LaserPower"].Value = tp.LaserPower;
-             lastLayer["CutFilmParam.TechnicRemarks.Material"].Value = tp.Material;
-             lastLayer["CutFilmParam.TechnicRemarks.MaterialThickness"].Value = tp.MaterialThickness;
-             lastLayer["CutFilmParam.TechnicRemarks.CutType"].Value = tp.ProcessType;
-             lastLayer["CutFilmParam.TechnicRemarks.Gas"].Value = tp.CutGas;
-             lastLayer["CutFilmParam.TechnicRemarks.Jet"].Value = tp.JetType;
-             lastLayer["CutFilmParam.TechnicRemarks.JetSize"].Value = tp.JetDiameter;
-             lastLayer["CutFilmParam.TechnicRemarks.UserDefine"].Value = tp.Remark;
+             lastLayer["CutFilmParam.TechnicRemarks.LaserPower"].Value = page.LaserPower;
+             lastLayer["CutFilmParam.TechnicRemarks.Material"].Value = page.Material;
+             lastLayer["CutFilmParam.TechnicRemarks.MaterialThickness"].Value = page.MaterialThickness;
+             lastLayer["CutFilmParam.TechnicRemarks.CutType"].Value = page.ProcessType;
+             lastLayer["CutFilmParam.TechnicRemarks.Gas"].Value = page.CutGas;
+             lastLayer["CutFilmParam.TechnicRemarks.Jet"].Value = page.JetType;
+             lastLayer["CutFilmParam.TechnicRemarks.JetSize"].Value = page.JetDiameter;
+             lastLayer["CutFilmParam.TechnicRemarks.UserDefine"].Value = page.Remark;
              var luaStr = copiedLayerParams.ToLuaTableString();
-             StringBuilder str = new StringBuilder(@"TechnicLibrary_LayerParams={");
+             StringBuilder builder = new StringBuilder(@"TechnicLibrary_LayerParams={");
 
              // Literal braces are passed in as arguments {8} and {9} because AppendFormat would
              // treat "{" in the format text as a placeholder. TechnicInfo is the process
              // description table, and it sits in front of the layer list inside
              // TechnicLibrary_LayerParams.
-             str.AppendFormat(@"
+             builder.AppendFormat(@"
 TechnicInfo=
 {8}
 	JetDiameter={0},
@@ -135,13 +135,13 @@ TechnicInfo=
 	CutGas={5},
 	LaserPower={6},
 	MaterialThickness={7}, {9},",
-                            ToLuaLongString(tp.JetDiameter), ToLuaLongString(tp.Remark), ToLuaLongString(tp.JetType), ToLuaLongString(tp.Material),
-                            ToLuaLongString(tp.ProcessType), ToLuaLongString(tp.CutGas), ToLuaLongString(tp.LaserPower), ToLuaLongString(tp.MaterialThickness),
+                            ToLuaLongString(page.JetDiameter), ToLuaLongString(page.Remark), ToLuaLongString(page.JetType), ToLuaLongString(page.Material),
+                            ToLuaLongString(page.ProcessType), ToLuaLongString(page.CutGas), ToLuaLongString(page.LaserPower), ToLuaLongString(page.MaterialThickness),
                             "{", "}");
              // The closing brace ends the TechnicLibrary_LayerParams table opened in the
              // StringBuilder constructor.
-             str.AppendFormat("{0}{1}",luaStr, "}");
-             isOK = TechnicLibraryManager.TechnicLibraryManager.InsertTechnic(str.ToString(), null);
+             builder.AppendFormat("{0}{1}",luaStr, "}");
+             isOK = TechnicLibraryManager.TechnicLibraryManager.InsertTechnic(builder.ToString(), null);
           }
           // If the library insert fails the window stays open so the user can retry.
           if (isOK)

@@ -44,11 +44,11 @@ namespace LayerParam
         {
            return;
         }
-        var tp = (TechnicLibraryPage)sender;
-        var selectTechnic = tp.SelectedLayerParams;
+        var page = (TechnicLibraryPage)sender;
+        var selectedLayerParams = page.SelectedLayerParams;
         // The selected process is Lua source that is expected to define the global
         // SelectedLayerParams. Its table is read back right after the chunk runs.
-        layerParamUserControl.lua.DoString(selectTechnic, "chunk");
+        layerParamUserControl.lua.DoString(selectedLayerParams, "chunk");
         LuaTable table = layerParamUserControl.lua.GetTable("SelectedLayerParams");
 
         //如果是切割且是从离线技术库导入，导入参数时不导入工艺描述
@@ -59,12 +59,12 @@ namespace LayerParam
               // The last entry of that table is the option group. For an offline library with
               // StartAction 1 or 2, its remarks are cleared so that the current process
               // description is kept.
-              LuaTable ltTech = table[table.Keys.Count - 1] as LuaTable;
-              if (ltTech != null)
+              LuaTable optionGroup = table[table.Keys.Count - 1] as LuaTable;
+              if (optionGroup != null)
               {
-                 ltTech["Remark"] = null;
-                 ltTech["TechnicRemarks"] = null;
-                 ltTech.Dispose();
+                 optionGroup["Remark"] = null;
+                 optionGroup["TechnicRemarks"] = null;
+                 optionGroup.Dispose();
               }
            }
         }
@@ -91,16 +91,16 @@ namespace LayerParam
         layerParamUserControl.dicParams = new Dictionary<string, LayerParamInfo>();
         LuaTable lastSubTable = (LuaTable)table[table.Keys.Count - 1];
         lastSubTable.ToLayerParam(layerParamUserControl.lua, layerParamUserControl.dicParams, "");
-        var temp1 = new Dictionary<string, LayerParamInfo>();
+        var cutFilmLayerParams = new Dictionary<string, LayerParamInfo>();
         // Keys in the option group's Lua table lack the "CutFilmParam." prefix that the C# option
         // group uses. Copying onto the existing option group keeps the parameters that the script
         // does not contain.
         foreach (var item in layerParamUserControl.dicParams)//新加一层，需要在字典的键加上一段
         {
-           var str = "CutFilmParam." + item.Key;
-           temp1.Add(str, item.Value);
+           var key = "CutFilmParam." + item.Key;
+           cutFilmLayerParams.Add(key, item.Value);
         }
-        var newParam = temp1.CopyToTemplate(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
+        var newParam = cutFilmLayerParams.CopyToTemplate(layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1]);
         layerParamUserControl.listLayerParamdic[layerParamUserControl.listLayerParamdic.Count - 1] = newParam;
         #endregion
         // The current layer and the option group are rebound so the page shows the loaded values.
@@ -109,7 +109,7 @@ namespace LayerParam
         table.Dispose();//释放lua内存
         lastSubTable.Dispose();//释放lua内存
         //关闭窗体
-        var window = Window.GetWindow(tp);
+        var window = Window.GetWindow(page);
         if (window != null) window.Close();
      }
     }

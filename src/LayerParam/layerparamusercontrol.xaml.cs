@@ -152,9 +152,9 @@ namespace LayerParam
             // Backslashes become forward slashes because inside a Lua double-quoted string a
             // backslash starts an escape sequence. The loaded table is kept in the Lua global
             // "ret".
-            var strcmdSendParamFilePath = string.Format("ret=dofile(\"{0}\")", ConfigParam.LayerParamIniFilePath.Replace('\\', '/'));
+            var doString = string.Format("ret=dofile(\"{0}\")", ConfigParam.LayerParamIniFilePath.Replace('\\', '/'));
 
-            lua.DoString(strcmdSendParamFilePath, "chunk");
+            lua.DoString(doString, "chunk");
             var luaTableOneLayerParam = lua.GetTable("ret.OneLayerParam");
             var luaTableCutFilmParam = lua.GetTable("ret.GlobalParam");
             dicParams = new Dictionary<string, LayerParamInfo>();
@@ -178,17 +178,16 @@ namespace LayerParam
         private void LoadPressureConverter(Dictionary<string, LayerParamInfo> layerParams, int index)
         {
             string strGasValue;
-            String strGP = "";
             // Punch stages are counted by their "Punch[n].Pressure" keys, and the loop assumes n
             // runs from 0 to count-1 without gaps. Gas and type values must be integer strings or
             // Convert.ToInt32 throws.
-            int conn_Count = layerParams.Keys.ToList().Where(t => t.StartsWith(strGP + "Punch[") && t.EndsWith("].Pressure")).ToList().Count();
+            int punchCount = layerParams.Keys.ToList().Where(t => t.StartsWith("Punch[") && t.EndsWith("].Pressure")).ToList().Count();
 
-            String strCount = "";
+            String pressureText = "";
             string tempPath;
-            for (int i = 0; i < conn_Count; i++)
+            for (int i = 0; i < punchCount; i++)
             {
-                string strPath = strGP + string.Format("Punch[{0}].", i);
+                string strPath = string.Format("Punch[{0}].", i);
                 strGasValue = "0";
                 tempPath = strPath + "Gas";
                 if (layerParams.ContainsKey(tempPath))
@@ -198,46 +197,46 @@ namespace LayerParam
                         tempPath = strPath + "Pressure";
                         if (layerParams.ContainsKey(tempPath))
                         {
-                            strCount = layerParams[tempPath].Value;
+                            pressureText = layerParams[tempPath].Value;
                             // Each punch stage converts its pressure with its own Gas index. The
                             // laser-off pressure uses its own LaserOffGasOnType.
-                            layerParams[tempPath].Value = GasPressurePercent2RealValue(Convert.ToInt32(strGasValue), Convert.ToDouble(strCount)).ToString();
+                            layerParams[tempPath].Value = GasPressurePercent2RealValue(Convert.ToInt32(strGasValue), Convert.ToDouble(pressureText)).ToString();
                         }
 
                         string strPathLaserOffType = strPath + "LaserOffGasOnType";
                         string strPathLaserOffPressure = strPath + "LaserOffGasOnPressure";
                         if (layerParams.ContainsKey(strPathLaserOffType) && layerParams.ContainsKey(strPathLaserOffPressure))
                         {
-                            int GasLaserOffval = Convert.ToInt32(layerParams[strPathLaserOffType].Value);
-                            strCount = layerParams[strPathLaserOffPressure].Value;
-                            layerParams[strPathLaserOffPressure].Value = GasPressurePercent2RealValue(GasLaserOffval, Convert.ToDouble(strCount)).ToString();
+                            int laserOffGasType = Convert.ToInt32(layerParams[strPathLaserOffType].Value);
+                            pressureText = layerParams[strPathLaserOffPressure].Value;
+                            layerParams[strPathLaserOffPressure].Value = GasPressurePercent2RealValue(laserOffGasType, Convert.ToDouble(pressureText)).ToString();
                         }
                     }
                 }
             }
 
-            string tempValue = "";
-            int tempInt = 0;
+            string key = "";
+            int cutGas = 0;
 
-            tempValue = strGP + string.Format("Cut.Gas");
-            if (!layerParams.ContainsKey(tempValue))
+            key = "Cut.Gas";
+            if (!layerParams.ContainsKey(key))
             {
                 // Without Cut.Gas, neither Cut.Pressure nor Arris.Pressure is converted. Both use
                 // the cut gas index.
                 return;
             }
-            tempInt = Convert.ToInt32(layerParams[tempValue].Value);
-            tempValue = strGP + string.Format("Cut.Pressure");
-            if (layerParams.ContainsKey(tempValue))
+            cutGas = Convert.ToInt32(layerParams[key].Value);
+            key = "Cut.Pressure";
+            if (layerParams.ContainsKey(key))
             {
-                strCount = layerParams[tempValue].Value;
-                layerParams[tempValue].Value = GasPressurePercent2RealValue(tempInt, Convert.ToDouble(strCount)).ToString();
+                pressureText = layerParams[key].Value;
+                layerParams[key].Value = GasPressurePercent2RealValue(cutGas, Convert.ToDouble(pressureText)).ToString();
             }
-            tempValue = strGP + string.Format("Arris.Pressure");
-            if (layerParams.ContainsKey(tempValue))
+            key = "Arris.Pressure";
+            if (layerParams.ContainsKey(key))
             {
-                strCount = layerParams[tempValue].Value;
-                layerParams[tempValue].Value = GasPressurePercent2RealValue(tempInt, Convert.ToDouble(strCount)).ToString();
+                pressureText = layerParams[key].Value;
+                layerParams[key].Value = GasPressurePercent2RealValue(cutGas, Convert.ToDouble(pressureText)).ToString();
             }
 
 
@@ -255,11 +254,11 @@ namespace LayerParam
             if (ConfigParam.GasParams.Count == 0)
                 return percent;
             var ret = percent;
-            foreach (var th in ConfigParam.GasParams.Values)
+            foreach (var gas in ConfigParam.GasParams.Values)
             {
-                if (th.GasIndex == type)
+                if (gas.GasIndex == type)
                 {
-                    ret = th.MaxValue * (percent / 100);
+                    ret = gas.MaxValue * (percent / 100);
                     break;
                 }
             }
@@ -292,12 +291,12 @@ namespace LayerParam
 
                 // The presence of "Version" in the cut-film table decides, for every layer,
                 // whether pressures are converted from percent to real values.
-                var b = dicParams.ContainsKey("Version");
-                if (!b)
+                var hasVersion = dicParams.ContainsKey("Version");
+                if (!hasVersion)
                     LoadPressureConverter(dicParams, tableLayerParams.Keys.Count - 1);
                 var cutFilmDicParams = dicParams.CopyToTemplate(cutFilmLayerTemplate);
 
-                var dicParams1 = new Dictionary<string, LayerParamInfo>();
+                var cutFilmLayerParams = new Dictionary<string, LayerParamInfo>();
                 foreach (var item in cutFilmDicParams)
                 {
                     {
@@ -305,7 +304,7 @@ namespace LayerParam
                         // Other code finds this entry at Count-1 and tells it apart by the
                         // "CutFilmParam.CutFilmType" key.
                         string strKey = "CutFilmParam." + item.Key;
-                        dicParams1.Add(strKey, item.Value);
+                        cutFilmLayerParams.Add(strKey, item.Value);
                     }
                 }
 
@@ -315,7 +314,7 @@ namespace LayerParam
                     var tableLayerParam = (LuaTable)tableLayerParams[index];
                     tableLayerParam.ToLayerParam(lua, dicParams);
 
-                    if (!b)
+                    if (!hasVersion)
                         LoadPressureConverter(dicParams, index);
                     dicParams.ReplaceValue("Index", index.ToString());
                     // There can be at most seven layer entries, because layerNames has seven names
@@ -324,7 +323,7 @@ namespace LayerParam
                     listLayerParamdic.Add(dicParams.CopyToTemplate(normalLayerTemplate));
                     tableLayerParam.Dispose();
                 }
-                listLayerParamdic.Add(dicParams1);
+                listLayerParamdic.Add(cutFilmLayerParams);
                 tableCutFilmParam.Dispose();
             }
             // The table can be null here when the default branch ran.
@@ -561,10 +560,10 @@ namespace LayerParam
         /// </summary>
         private void OneLevelButton_Checked(object sender, RoutedEventArgs e)
         {
-            RadioButton redButton = sender as RadioButton;
+            RadioButton radioButton = sender as RadioButton;
             // Buttons for levels 1 to 3 share this handler, and each Tag holds its Punch.Type
             // value.
-            listLayerParamdic[CurLayerIndex]["Punch.Type"].Value = redButton?.Tag.ToString();
+            listLayerParamdic[CurLayerIndex]["Punch.Type"].Value = radioButton?.Tag.ToString();
         }
         /// <summary>
         /// 切膜方式
