@@ -14,14 +14,12 @@ namespace LaserControls
         public static string ToLuaString(this List<Point> pointList)
         {
             var stringBuilder = new StringBuilder();
-            const string start = "{";
-            stringBuilder.AppendFormat("{0}", start);
+            stringBuilder.Append("{");
             for (var i = 0; i < pointList.Count; i++)
             {
                 stringBuilder.AppendFormat("{{{0},{1}}},", pointList[i].X, pointList[i].Y);
             }
-            const string end = "}";
-            stringBuilder.AppendFormat("{0}", end);
+            stringBuilder.Append("}");
             return stringBuilder.ToString();
         }
         /// <summary>
@@ -32,20 +30,20 @@ namespace LaserControls
         {
             if (pointList == null) return null;
             pointList.Clear();
-            var regX1 = new Regex(@"(\s*\s*\d+\s*,\s*\s*\s*\d+\s*)");
-            var regX = new Regex(@"\s*(\s*\d+\s*),");
-            var regX2 = new Regex(@",\s*(\s*\d+\s*)");
+            var pairRegex = new Regex(@"(\s*\s*\d+\s*,\s*\s*\s*\d+\s*)");
+            var xRegex = new Regex(@"\s*(\s*\d+\s*),");
+            var yRegex = new Regex(@",\s*(\s*\d+\s*)");
 
-            for (var mat1 = regX1.Match(adjustParam); mat1.Success; mat1 = mat1.NextMatch())
+            for (var match = pairRegex.Match(adjustParam); match.Success; match = match.NextMatch())
             {
-                var temp = mat1.Groups[1].Value;
-                var tempX = regX.Match(temp).Groups[1].Value;
-                var tempY = regX2.Match(temp).Groups[1].Value;
+                var pair = match.Groups[1].Value;
+                var xText = xRegex.Match(pair).Groups[1].Value;
+                var yText = yRegex.Match(pair).Groups[1].Value;
                 var x = -1;
                 var y = -1;
                 // A number too large for int fails to parse and becomes 0.
-                int.TryParse(tempX, out x);
-                int.TryParse(tempY, out y);
+                int.TryParse(xText, out x);
+                int.TryParse(yText, out y);
                 pointList.Add(new Point(x, y));
             }
             return pointList;

@@ -155,7 +155,7 @@ namespace LaserControls
 
         private void FpGrid_OnCellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            var rv = (Point)FpGrid.SelectedItem;
+            var oldPoint = (Point)FpGrid.SelectedItem;
             var displayIndex = e.Column.DisplayIndex;
             var textBox = e.EditingElement as TextBox;
             // A cancelled edit (Escape) keeps the point as it is.
@@ -168,7 +168,7 @@ namespace LaserControls
             // current point.
             if (!int.TryParse(textBox.Text, out int nValue) || nValue < 0 || nValue > 100)
             {
-                textBox.Text = (displayIndex == 0 ? rv.X : rv.Y).ToString("F0");
+                textBox.Text = (displayIndex == 0 ? oldPoint.X : oldPoint.Y).ToString("F0");
                 CustomMessageBox.ShowOK(
                     $"{Localizer.LS("UI.InvalidData", "无效数据，请检查数据的合法性！")}",
                     LayerParam.ExtendMethods.GetAppName(),
@@ -178,9 +178,9 @@ namespace LaserControls
             }
 
             // The X values 0 and 100 belong to the end points and cannot be changed.
-            if (displayIndex == 0 && (Math.Abs(rv.X) < 0.000001 || Math.Abs(rv.X - 100) < 0.000001))
+            if (displayIndex == 0 && (Math.Abs(oldPoint.X) < 0.000001 || Math.Abs(oldPoint.X - 100) < 0.000001))
             {
-                textBox.Text = rv.X.ToString("F0");
+                textBox.Text = oldPoint.X.ToString("F0");
                 CustomMessageBox.ShowOK(
                     $"{Localizer.LS("UI.DefaultData", "默认值不允许修改！")}",
                     LayerParam.ExtendMethods.GetAppName(),
@@ -191,9 +191,9 @@ namespace LaserControls
             
             // Re-entering the same X is a no-op and must return here, or the duplicate check below
             // would reject it.
-            if (displayIndex == 0 && Math.Abs(nValue - rv.X) < 0.000001)
+            if (displayIndex == 0 && Math.Abs(nValue - oldPoint.X) < 0.000001)
             {
-                textBox.Text = rv.X.ToString("F0");
+                textBox.Text = oldPoint.X.ToString("F0");
                 return;
             }
 
@@ -204,67 +204,67 @@ namespace LaserControls
                     LayerParam.ExtendMethods.GetAppName(),
                     Localizer.LS("UI.Controls.OK", "确定"),
                     "Error");
-                textBox.Text = rv.X.ToString("F0");
+                textBox.Text = oldPoint.X.ToString("F0");
                 return;
             }
 
             var list = SampleData.PointList.ToList();
-            var num = FpGrid.SelectedIndex;
+            var index = FpGrid.SelectedIndex;
 
-            Point tmp;
+            Point newPoint;
             if (displayIndex == 0)
             {
-                tmp = new Point {Y = rv.Y};
+                newPoint = new Point {Y = oldPoint.Y};
                 var count = FpGrid.Items.Count;
-                var xLeft = num == 0 ? 0 : list[num - 1].X;
-                var xRight = num == (count - 1) ? 100 : list[num + 1].X;
+                var xLeft = index == 0 ? 0 : list[index - 1].X;
+                var xRight = index == (count - 1) ? 100 : list[index + 1].X;
                 // A new X must lie strictly between the neighbours' X values, so X stays strictly
                 // rising and unique.
                 if (nValue <= xLeft || nValue >= xRight)
                 {
-                    tmp.X = rv.X;
+                    newPoint.X = oldPoint.X;
                     ShowCheckMsgBox();
-                    textBox.Text = rv.X.ToString("F0");
+                    textBox.Text = oldPoint.X.ToString("F0");
                     return;
                 }
 
-                tmp.X = nValue;
-                list.Add(tmp);
+                newPoint.X = nValue;
+                list.Add(newPoint);
             }
             else
             {
-                tmp = new Point {X = rv.X};
+                newPoint = new Point {X = oldPoint.X};
                 var count = FpGrid.Items.Count;
-                var yDown = num == 0 ? 0 : list[num - 1].Y;
-                var yUp = num == (count - 1) ? 100 : list[num + 1].Y;
+                var yDown = index == 0 ? 0 : list[index - 1].Y;
+                var yUp = index == (count - 1) ? 100 : list[index + 1].Y;
                 // A new Y may equal a neighbour's Y, so Y is only required to be non-decreasing.
                 if (nValue < yDown || nValue > yUp)
                 {
-                    tmp.Y = rv.Y;
+                    newPoint.Y = oldPoint.Y;
                     ShowCheckMsgBox();
-                    textBox.Text = rv.Y.ToString("F0");
+                    textBox.Text = oldPoint.Y.ToString("F0");
                     return;
                 }
 
-                tmp.Y = nValue;
-                list.Add(tmp);
+                newPoint.Y = nValue;
+                list.Add(newPoint);
             }
 
             // The points are rebuilt from a copy because Point is a value type: the old value is
             // removed and the edited one added, then everything is sorted by X.
             SampleData.PointList.Clear();
-            list.Remove(rv);
+            list.Remove(oldPoint);
             list.Sort((x, y) => x.X.CompareTo(y.X));
             list.ForEach(t => SampleData.PointList.Add(t));
-            SampleData.SelectedPoint = tmp;
+            SampleData.SelectedPoint = newPoint;
             
             RepaintCurveHandler?.Invoke();
         }
 
         private void FpGrid_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var num = FpGrid.SelectedIndex;
-            if (num == -1)
+            var index = FpGrid.SelectedIndex;
+            if (index == -1)
             {
                 // Index -1 means no row is selected, stored as (-1, -1), which the chart treats as
                 // having no highlight.
@@ -272,7 +272,7 @@ namespace LaserControls
             }
             else
             {
-                SampleData.SelectedPoint = SampleData.PointList[num];
+                SampleData.SelectedPoint = SampleData.PointList[index];
             }
 
             RepaintCurveHandler?.Invoke();

@@ -139,8 +139,7 @@ namespace LaserControls
                 var index = GetNearIndex(oldPointList, curCursorDisplayPoint.X);
                 var preIndex = index[0];
                 var nextIndex = index[1];
-                Point newPoint;
-                newPoint = new Point(curCursorDisplayPoint.X, 0);
+                var newPoint = new Point(curCursorDisplayPoint.X, 0);
 
                 // The new Y is clamped between its neighbours so the curve never goes down. With
                 // neighbours (20,30) and (60,70), a click at (40,90) adds (40,70).
@@ -257,7 +256,7 @@ namespace LaserControls
                 pointAdd.X = curCursorDisplayPoint.X;
                 // The dragged point is removed from this copy so that GetNearIndex finds its
                 // neighbours and not the point itself.
-                var data = pointList.Select(t => t).ToList();
+                var data = pointList.ToList();
                 if (data.Exists(x => Math.Abs(x.X - prePoint.X) < TOLERANCE))
                 {
                     var oldP = data.Find(x => Math.Abs(x.X - prePoint.X) < TOLERANCE);
@@ -313,39 +312,39 @@ namespace LaserControls
         /// </summary>
         private int[] GetNearIndex(List<Point> pointList, double x)
         {
-            var indexs = new int[2];
+            var indexes = new int[2];
             var index = pointList.Select((d, i) => new { Value = d, Index = i }).OrderBy(p => Math.Abs(p.Value.X - x))
                     .First().Index;
             if (pointList[index].X < x)
             {
-                indexs[0] = index;
-                indexs[1] = index + 1;
+                indexes[0] = index;
+                indexes[1] = index + 1;
             }
             else if (pointList[index].X > x)
             {
-                indexs[0] = index - 1;
-                indexs[1] = index;
+                indexes[0] = index - 1;
+                indexes[1] = index;
             }
             else
             {
                 if (Math.Abs(pointList[index].X) < TOLERANCE)
                 {
-                    indexs[0] = -1;
-                    indexs[1] = index + 1;
+                    indexes[0] = -1;
+                    indexes[1] = index + 1;
                 }
                 else if (Math.Abs(pointList[index].X - 100) < TOLERANCE)
                 {
-                    indexs[0] = index - 1;
-                    indexs[1] = -1;
+                    indexes[0] = index - 1;
+                    indexes[1] = -1;
                 }
                 else
                 {
-                    indexs[0] = index - 1;
-                    indexs[1] = index + 1;
+                    indexes[0] = index - 1;
+                    indexes[1] = index + 1;
                 }
             }
 
-            return indexs;
+            return indexes;
         }
     }
 }

@@ -38,25 +38,25 @@ namespace LaserControls
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            var angle = 0.0;
+            var labelWidth = 0.0;
             var pen = Color == null ? new Pen(Brushes.Black, 1) : new Pen(Color, 1);
 
             var iActualWidth = RenderSize.Width;
             var iActualHeight = RenderSize.Height;
-            var whichBig = iActualWidth;
+            var axisLength = iActualWidth;
             var origin = new Point(0, 0);
             var isVertical = iActualHeight >= iActualWidth;
             if (isVertical)
             {
-                whichBig = iActualHeight;
+                axisLength = iActualHeight;
                 origin = new Point(iActualWidth, iActualHeight);
             }
             // The cast applies before the division, so this is integer division. 415 px gives 405
             // / 20 = 20 px per interval, and the leftover pixels lie past the last tick.
-            var itemLen = (int) (whichBig - 10) / 20;
+            var itemLen = (int) (axisLength - 10) / 20;
 
             var start = new ExtendPoint(0, 0, isVertical, origin);
-            var end = new ExtendPoint(whichBig, 0, isVertical, origin);
+            var end = new ExtendPoint(axisLength, 0, isVertical, origin);
             drawingContext.DrawLine(pen, start.ToPoint(), end.ToPoint());
 
             //箭头  
@@ -74,7 +74,7 @@ namespace LaserControls
             {
                 arrow1.X += 2;
                 arrow1.Y += -12;
-                angle = formatText.Width + 5;
+                labelWidth = formatText.Width + 5;
             }
             else
             {
@@ -118,7 +118,7 @@ namespace LaserControls
             // On a vertical axis the control's width becomes the unit label's width plus 5, which
             // changes its layout.
             if (isVertical)
-                Width = angle;
+                Width = labelWidth;
             base.OnRender(drawingContext);
         }
     }

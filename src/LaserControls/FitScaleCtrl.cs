@@ -52,7 +52,7 @@ namespace LaserControls
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            var angle = 0.0;
+            var labelWidth = 0.0;
             var pen = Color == null ? new Pen(Brushes.Black, 1) : new Pen(Color, 1);
             var penLine = DashedColor == null ? new Pen(Brushes.LightGray, 1) : new Pen(DashedColor, 1);
             // 2 on, 4 off and offset 1 are measured in pen widths. With a width of 1 they are
@@ -60,20 +60,20 @@ namespace LaserControls
             penLine.DashStyle = new DashStyle(new DoubleCollection {2, 4}, 1);
             var iActualWidth = RenderSize.Width;
             var iActualHeight = RenderSize.Height;
-            var whichBig = iActualWidth;
+            var axisLength = iActualWidth;
             var origin = new Point(0, 0);
             var isVertical = iActualHeight >= iActualWidth;
             if (isVertical)
             {
-                whichBig = iActualHeight;
+                axisLength = iActualHeight;
                 origin = new Point(iActualWidth, iActualHeight);
             }
             // Integer division of the length less 20 px. 420 px gives 20 px per interval, so
             // labels land at 0, 40, … 400 px along the axis.
-            var itemLen = (int) (whichBig - 20) / 20;
+            var itemLen = (int) (axisLength - 20) / 20;
 
             var start = new ExtendPoint(0, 0, isVertical, origin);
-            var end = new ExtendPoint(whichBig, 0, isVertical, origin);
+            var end = new ExtendPoint(axisLength, 0, isVertical, origin);
 
             drawingContext.DrawLine(pen, start.ToPoint(), end.ToPoint());
 
@@ -93,7 +93,7 @@ namespace LaserControls
                 arrow1.X += formatText.Width/2 + 8;
                 arrow1.Y += formatText.Width + 2;
 
-                angle = formatText.Width + 5;
+                labelWidth = formatText.Width + 5;
             }
             else
             {
@@ -127,8 +127,8 @@ namespace LaserControls
                         // if that beats the unit label. Each label shifts back its full width and
                         // half its height to sit beside its mark.
                         var width = (int) (formatText1.Width + 2);
-                        if (width > angle)
-                            angle = width;
+                        if (width > labelWidth)
+                            labelWidth = width;
                         point.X -= formatText1.Width/2;
                         point.Y -= formatText1.Height/2;
                     }
@@ -155,7 +155,7 @@ namespace LaserControls
             }
 
             if (isVertical)
-                Width = angle;
+                Width = labelWidth;
             base.OnRender(drawingContext);
         }
     }

@@ -57,13 +57,13 @@ namespace LaserControls
                                    "Index", "Name", "Color", "IsUsed"));
             }
 
-            int intValue1;
+            int indexValue;
             // The value must read as a whole number. Text such as 3.5 fails.
-            if (int.TryParse(index.ToString(), out intValue1)) Index = intValue1;
+            if (int.TryParse(index.ToString(), out indexValue)) Index = indexValue;
             else throw new Exception("LaserControls-Layer:Invalid Value Of The Key: Index");
             Name = layerNames[Index];
-            int intValue;
-            if (int.TryParse(colorItem, out intValue)) Color = intValue;
+            int colorValue;
+            if (int.TryParse(colorItem, out colorValue)) Color = colorValue;
             else throw new Exception("LaserControls-Layer:Invalid Value Of The Key: Color");
 
             bool boolValue;
