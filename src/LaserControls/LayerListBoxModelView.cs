@@ -7,7 +7,7 @@ namespace LaserControls
     using Bravevia.Laser.CommonControls;
 
     /// <summary>
-    /// Demo Model
+    /// The layer list of the Source script, shared by every LayerListView.
     /// </summary>
     public class LayerListBoxModelView : INotifyPropertyChanged , IDisposable
     {

@@ -440,13 +440,13 @@ namespace LayerParam
 
         /// <summary>
         /// Runtime params go first so that GasInfos and FocusInfos from the script are in place
-        /// before gas and focus parsing. ParseCompileParams throws FileNotFoundException when
+        /// before gas and focus parsing. ParseConfigParams throws FileNotFoundException when
         /// LayerTechicIniFilePath is absent.
         /// </summary>
         public void Parse(string inputParams)
         {
             ParseRuntimeParams(inputParams);
-            ParseCompileParams();
+            ParseConfigParams();
             ParseGasParams();
             ParseFocusParams();
         }
@@ -525,7 +525,7 @@ namespace LayerParam
             }
         }
 
-        private void ParseCompileParams()
+        private void ParseConfigParams()
         {
             if (!File.Exists(LayerTechicIniFilePath))
             {
